@@ -296,7 +296,7 @@ namespace Burn{
         private HexForm[] Bootloader = new HexForm[0];
         private HexForm[] LCD = new HexForm[0];
         private string Hex = "";
-        private byte[] EncodeArray = new byte[256];//資料加密替換表(256 bytes)
+        private byte[] EncodeArray = R5F51115ADFL.EncodeArray;//資料加密替換表(256 bytes)
         private string Ecy = "";
         private string Version = "";
         private string CRCString = "";
@@ -312,6 +312,231 @@ namespace Burn{
             public byte Record_TypeNum;
             public byte[] DataNum;
             public byte ChecksumNum;
+        }
+    }
+    /// <summary>
+    /// 主視窗：選機種開燒錄視窗，密碼解鎖後合併Hex及轉ECY。
+    /// </summary>
+    public partial class Form1 : Form{
+        private STM8S105C6T6 STM8 = new STM8S105C6T6();
+        private PIC33F64GS606 PIC33F = new PIC33F64GS606();
+        private PIC33EP64MC204 PIC33EP = new PIC33EP64MC204();
+        private PIC32MX575F256H PIC32 = new PIC32MX575F256H();
+        private PIC32MX575F256H_USB PIC32_USB = new PIC32MX575F256H_USB();
+        private TMS320F28035 TMS28035 = new TMS320F28035();
+        private TMS320F2808 TMS2808 = new TMS320F2808();
+        private R5F51115ADFL R5F = new R5F51115ADFL();
+        public Form1(){
+            InitializeComponent();
+            ModelComboBox.SelectedIndex = 0;
+            ChipComboBox.SelectedIndex = 0;
+        }
+        private void BurnButton_Click(object sender, EventArgs e){
+            Form2.ModelName = ModelComboBox.Text;
+            new Form2().ShowDialog(this);
+        }
+        private void PasswordButton_Click(object sender, EventArgs e){
+            Unlock(PasswordTextBox.Text);
+        }
+        /// <summary>
+        /// 密碼正確才開放HEX/ECY工具，錯誤則鎖住。
+        /// </summary>
+        public bool Unlock(string Password){
+            CheckTool.PasswordConfirm_Value = false;//清除
+            CheckTool.CheckPassword(Password);
+            ToolGroupBox.Enabled = CheckTool.PasswordConfirm_Value;
+            StatusLabel.Text = ToolGroupBox.Enabled ? "HEX/ECY tools unlocked" : "Wrong password!";
+            return ToolGroupBox.Enabled;
+        }
+        private void BrowseButton_Click(object sender, EventArgs e){
+            TextBox Box = sender == CRCBrowseButton ? CRCPathTextBox : sender == BootloaderBrowseButton ? BootloaderPathTextBox : MainPathTextBox;
+            OpenFileDialog Dialog = new OpenFileDialog();
+            Dialog.Filter = "HEX (*.hex)|*.hex|All files (*.*)|*.*";
+            if(Dialog.ShowDialog(this) == DialogResult.OK){
+                Box.Text = Dialog.FileName;
+            }
+        }
+        private void MakeButton_Click(object sender, EventArgs e){
+            try{
+                StatusLabel.Text = MakeFile(ChipComboBox.Text, PolyTextBox.Text, CRCPathTextBox.Text, BootloaderPathTextBox.Text, MainPathTextBox.Text, sender == CombineButton);
+            }
+            catch(Exception ee){//找不到檔案或內容無法轉換
+                StatusLabel.Text = ee.Message;
+            }
+        }
+        /// <summary>
+        /// Combine寫合併的Hex，否則寫ECY，都放在Main檔旁邊並以它命名；回傳要顯示的訊息。
+        /// 每顆晶片依自己的順序：初始化(會清掉多項式)、SetCRCPoly、讀檔、轉換。
+        /// </summary>
+        public string MakeFile(string Chip, string Poly, string CRCPath, string BootloaderPath, string MainPath, bool Combine){
+            if(!CheckTool.PasswordConfirm_Value){
+                return "Locked";
+            }
+            if(Poly == ""){
+                return "CRC Poly is empty!";
+            }
+            bool Loaded = false;
+            string Hex = null;
+            string Ecy = null;
+            string CRC = "";
+            switch(Chip){
+                case "STM8S105C6T6":
+                    if(Combine){
+                        STM8.InitCombine();
+                        STM8.SetCRCPoly = Poly;
+                        Loaded = STM8.Load_CRC(CRCPath) && STM8.Load_Bootloader(BootloaderPath) && STM8.Load_LCD(MainPath);
+                        if(Loaded){
+                            STM8.CombineHex();
+                            Hex = STM8.GetHex;
+                        }
+                    }
+                    else{
+                        STM8.InitTurnInto();
+                        STM8.SetCRCPoly = Poly;
+                        Loaded = STM8.Load_LCD(MainPath);
+                        if(Loaded){
+                            STM8.HexTurnIntoECY();
+                            Ecy = STM8.GetEcy;
+                            CRC = STM8.GetCRCString;
+                        }
+                    }
+                    break;
+                case "PIC33F64GS606":
+                    //CombineHex讀HexTurnIntoECY填好的記憶體，所以合併也先轉ECY
+                    if(Combine){
+                        PIC33F.InitCombine();
+                    }
+                    PIC33F.InitTurnInto();
+                    PIC33F.SetCRCPoly = Poly;
+                    Loaded = (!Combine || PIC33F.Load_CRC(CRCPath) && PIC33F.Load_Bootloader(BootloaderPath)) && PIC33F.Load_Main(MainPath);
+                    if(Loaded){
+                        PIC33F.HexTurnIntoECY();
+                        if(Combine){
+                            PIC33F.CombineHex();
+                            Hex = PIC33F.GetHex;
+                        }
+                        else{
+                            Ecy = PIC33F.GetEcy;
+                            CRC = PIC33F.GetCRCString;
+                        }
+                    }
+                    break;
+                case "PIC33EP64MC204":
+                    if(Combine){
+                        PIC33EP.InitCombine();
+                        PIC33EP.SetCRCPoly = Poly;
+                        Loaded = PIC33EP.Load_Main(MainPath);
+                        if(Loaded){
+                            PIC33EP.CombineHex();
+                            Hex = PIC33EP.GetHex;
+                        }
+                    }
+                    else{
+                        PIC33EP.InitTurnInto();
+                        PIC33EP.SetCRCPoly = Poly;
+                        Loaded = PIC33EP.Load_Main(MainPath);
+                        if(Loaded){
+                            PIC33EP.HexTurnIntoECY();
+                            Ecy = PIC33EP.GetEcy;
+                            CRC = PIC33EP.GetCRCString;
+                        }
+                    }
+                    break;
+                case "PIC32MX575F256H":
+                    if(Combine){
+                        PIC32.InitCombine();
+                        PIC32.SetCRCPoly = Poly;
+                        Loaded = PIC32.Load_CRC(CRCPath) && PIC32.Load_Bootloader(BootloaderPath) && PIC32.Load_Main(MainPath);
+                        if(Loaded){
+                            PIC32.CombineHex();
+                            Hex = PIC32.GetHex;
+                        }
+                    }
+                    else{
+                        PIC32.InitTurnInto();
+                        PIC32.SetCRCPoly = Poly;
+                        Loaded = PIC32.Load_Main(MainPath);
+                        if(Loaded){
+                            PIC32.HexTurnIntoECY();
+                            Ecy = PIC32.GetEcy;
+                            CRC = PIC32.GetCRCString;
+                        }
+                    }
+                    break;
+                case "PIC32MX575F256H_USB":
+                    if(Combine){
+                        PIC32_USB.InitCombine();
+                        PIC32_USB.SetCRCPoly = Poly;
+                        Loaded = PIC32_USB.Load_CRC(CRCPath) && PIC32_USB.Load_Bootloader(BootloaderPath) && PIC32_USB.Load_Main(MainPath);
+                        if(Loaded){
+                            PIC32_USB.CombineHex();
+                            Hex = PIC32_USB.GetHex;
+                        }
+                    }
+                    else{
+                        PIC32_USB.InitTurnInto();
+                        PIC32_USB.SetCRCPoly = Poly;
+                        Loaded = PIC32_USB.Load_Main(MainPath);
+                        if(Loaded){
+                            PIC32_USB.HexTurnIntoECY();
+                            Ecy = PIC32_USB.GetEcy;
+                            CRC = PIC32_USB.GetCRCString;
+                        }
+                    }
+                    break;
+                case "TMS320F28035":
+                    //Hex在HexTurnIntoECY裡一起做出來
+                    TMS28035.InitTurnInto();
+                    TMS28035.SetCRCPoly = Poly;
+                    Loaded = TMS28035.Load_Main(MainPath);
+                    if(Loaded){
+                        TMS28035.HexTurnIntoECY();
+                        if(Combine){
+                            Hex = TMS28035.GetHex;
+                        }
+                        else{
+                            Ecy = TMS28035.GetEcy;
+                            CRC = TMS28035.GetCRCString;
+                        }
+                    }
+                    break;
+                case "TMS320F2808":
+                case "R5F51115ADFL":
+                    if(Combine){
+                        return Chip + " makes only the ECY";
+                    }
+                    if(Chip == "TMS320F2808"){
+                        TMS2808.InitTurnInto();
+                        TMS2808.SetCRCPoly = Poly;
+                        Loaded = TMS2808.Load_Main(MainPath);
+                        if(Loaded){
+                            TMS2808.HexTurnIntoECY();
+                            Ecy = TMS2808.GetEcy;
+                            CRC = TMS2808.GetCRCString;
+                        }
+                    }
+                    else{
+                        R5F.InitTurnInto();
+                        R5F.SetCRCPoly = Poly;
+                        Loaded = R5F.Load_Main(MainPath);
+                        if(Loaded){
+                            R5F.HexTurnIntoECY();
+                            Ecy = R5F.GetEcy;
+                            CRC = R5F.GetCRCString;
+                        }
+                    }
+                    break;
+            }
+            if(!Loaded){
+                return "Load HEX file fail!";
+            }
+            string Name = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(MainPath)), Path.GetFileNameWithoutExtension(MainPath));
+            if(Combine){
+                FileTool.WriteFile(Name + "_Combine.hex", Hex);
+                return "HEX: " + Name + "_Combine.hex";
+            }
+            FileTool.WriteFile(Name + ".ecy", Ecy);
+            return "ECY: " + Name + ".ecy  CRC: 0x" + CRC;
         }
     }
     static class Program{

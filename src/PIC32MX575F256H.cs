@@ -28,7 +28,7 @@ namespace Burn
 
         private string Hex="";
 
-        private byte[] EncodeArray = new byte[256];
+        private byte[] EncodeArray = R5F51115ADFL.EncodeArray;
 
 
         private byte[][] Mem = new byte[4][];

@@ -55,8 +55,8 @@ namespace Burn
         string[] Main_AddressRange = new string[1];
         //原始HEX檔
         string Hex="";
-        //加密陣列:256 bytes 對照表,請填入裝置使用的內容
-        byte[] EncodeArray = new byte[256];
+        //加密陣列:256 bytes 對照表
+        byte[] EncodeArray = R5F51115ADFL.EncodeArray;
         //加密字串
         string[] Mem = new string[0xa800];
         string Ecy = "";

@@ -44,7 +44,7 @@ namespace Burn
 
         string Hex = "";
 
-        byte[] EncodeArray = new byte[256]; //加密表 (placeholder)
+        byte[] EncodeArray = R5F51115ADFL.EncodeArray; //加密表
         /// <summary>
         /// Word-addressed image, one 4-hex-digit string per 16-bit word. InitTurnInto must run
         /// first so every entry is set before AddCRC32_Hex or AddCRC32 reads it.

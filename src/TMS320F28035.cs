@@ -19,8 +19,8 @@ namespace Burn
         }
 
         private HexForm[] Main = new HexForm[0];
-        //加密编码（256 字节编码表，需填入实际内容）
-        private byte[] EncodeArray = new byte[256];
+        //加密编码（256 字节编码表）
+        private byte[] EncodeArray = R5F51115ADFL.EncodeArray;
         private string Ecy = "";
         private string Version = "";
         private string CRCString = "";
@@ -32,6 +32,8 @@ namespace Burn
         public void InitTurnInto()
         {
             Array.Clear(Main, 0, Main.Length);
+            IsIn003F = false;
+            Hex = "";
             Ecy = "";
             CRCString = "";
             CRCPoly = "";

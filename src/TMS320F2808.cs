@@ -25,9 +25,9 @@ namespace Burn
             public byte ChecksumNum;                           //校验域数值
         }
         /// <summary>
-        /// 对应DSP数据加密的编码表（256字节，占位，需填入实际编码表）
+        /// 对应DSP数据加密的编码表（256字节）
         /// </summary>
-        private byte[] EncodeArray = new byte[256];
+        private byte[] EncodeArray = R5F51115ADFL.EncodeArray;
         /// <summary>
         /// DSP记录
         /// </summary>

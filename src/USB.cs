@@ -461,8 +461,7 @@ namespace Burn
                 // Unicode; the path starts right after the 4-byte cbSize field.
                 Marshal.WriteInt32(DetailDataBuffer, (4 + Marshal.SystemDefaultCharSize));
                 DeviceManagementApiDeclarations.SetupDiGetDeviceInterfaceDetail(DeviceInfoSet, ref DeviceInfoData, DetailDataBuffer, RequiredSize, ref RequiredSize, IntPtr.Zero);
-                // ToInt32 on the pointer assumes a 32-bit process.
-                IntPtr pDevicePathName = new IntPtr(DetailDataBuffer.ToInt32() + 4);
+                IntPtr pDevicePathName = new IntPtr(DetailDataBuffer.ToInt64() + 4);
                 DevicePath[Index] = Marshal.PtrToStringAuto(pDevicePathName);
                 Marshal.FreeHGlobal(DetailDataBuffer);
                 Index = Index + 1;

@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace Burn.Tests
+{
+    /// <summary>
+    /// Flashes and version reads over RS232, through the stand-in on BURN_PORT.
+    /// </summary>
+    public class Rs232Tests
+    {
+        static string Port
+        {
+            get { return Environment.GetEnvironmentVariable("BURN_PORT"); }
+        }
+
+        [Fact]
+        public void FlashCompletesWithEveryRecordAtTheDevice()
+        {
+            string Ecy = HexFiles.SmallEcy("GR3A");
+            Burn Job = Flash.Run("RS232", Port, Ecy);
+            Assert.True(Job.GetComplete);
+            Assert.Equal(Flash.Records(Ecy), File.ReadAllText(Flash.Flashed));
+        }
+
+        [Fact]
+        public void RecordTheDeviceRefusesEndsFailed()
+        {
+            string Ecy = HexFiles.SmallEcy("GR3A");
+            Burn Job = Flash.Run("RS232", Port, Ecy.Replace(":10809000A2", ":10809000A3"));
+            Assert.True(Job.GetFail);
+            Assert.False(Job.GetComplete);
+            Assert.False(File.Exists(Flash.Flashed));
+        }
+
+        [Fact]
+        public void GetVersionReadsTheFirmwareVersionThatPreventWarningCompares()
+        {
+            List<string> Versions = CheckTool.GetVersion("GRs", "RS232", Port);
+            Assert.Equal(new[] { Environment.GetEnvironmentVariable("BURN_DEVICE_FIRMWARE") }, Versions);
+        }
+    }
+}
