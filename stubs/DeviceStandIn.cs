@@ -59,10 +59,7 @@ namespace Burn
             if (Request[0] != 0x3A)
                 return null;
 
-            int Sum = 0;
-            for (int i = 1; i < Request.Length; i++)
-                Sum += Request[i];
-            byte Status = (byte)(Sum % 256 == 0 ? 1 : 0);
+            byte Status = (byte)(Checksum(Request) == 0 ? 1 : 0);
             List<byte> Reply = new List<byte> { 0x3A, 0x01, Request[2], Status };
             if (Request.Length == 4 && Request[2] == 0x41)
             {
@@ -106,9 +103,9 @@ namespace Burn
         }
 
         /// <summary>
-        /// Makes bytes 1 to the last sum to 0 mod 256.
+        /// The byte that makes bytes 1 to the last sum to 0 mod 256; 0 where they already do.
         /// </summary>
-        private static byte Checksum(List<byte> Reply)
+        private static byte Checksum(IList<byte> Reply)
         {
             int Sum = 0;
             for (int i = 1; i < Reply.Count; i++)
