@@ -31,7 +31,7 @@ namespace Burn{
         private void StartButton_Click(object sender, EventArgs e){
             string Connect = ConnectComboBox.Text;
             string Port = PortComboBox.Text;
-            if(!FileTool.CheckFileExits(FileTextBox.Text)){
+            if(FileTextBox.Text.Trim() == "" || !FileTool.CheckFileExits(FileTextBox.Text)){
                 MessageBox.Show("File not found!");
                 return;
             }

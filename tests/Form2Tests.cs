@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Burn.Tests
@@ -7,6 +10,41 @@ namespace Burn.Tests
     /// </summary>
     public class Form2Tests
     {
+        /// <summary>
+        /// Presses Start with Path in the ECY File field; returns the text of the message box that
+        /// opens, which it closes (under Mono the text is its field msgbox_text).
+        /// </summary>
+        static string Start(Form2 Form, string Path)
+        {
+            const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+            string Shown = null;
+            ((TextBox)typeof(Form2).GetField("FileTextBox", Private).GetValue(Form)).Text = Path;
+            Timer Closer = new Timer { Interval = 100 };
+            Closer.Tick += (sender, e) =>
+            {
+                foreach (Form Open in Application.OpenForms.Cast<Form>().Where(Open => Open != Form).ToArray())
+                {
+                    Shown = (string)Open.GetType().GetField("msgbox_text", Private).GetValue(Open);
+                    Open.Close();
+                }
+            };
+            Closer.Start();
+            typeof(Form2).GetMethod("StartButton_Click", Private).Invoke(Form, new object[] { null, System.EventArgs.Empty });
+            Closer.Dispose();
+            return Shown;
+        }
+
+        [Fact]
+        public void StartWithoutAFileSaysFileNotFoundAndStaysOpen()
+        {
+            Form2 Form = new Form2();
+            Form.Show();
+            Assert.Equal("File not found!", Start(Form, ""));
+            Assert.Equal("File not found!", Start(Form, System.IO.Path.Combine(HexFiles.Folder, "Missing.ecy")));
+            Assert.True(Form.Visible);
+            Form.Close();
+        }
+
         static string FileType(string Data)
         {
             return Form2.GetFileType(Form2.GetCode(Data));
