@@ -45,6 +45,7 @@ namespace Burn
                 try
                 {
                     pathInfo.Delete(true);
+                    pathInfo.Refresh();
                     ret = !pathInfo.Exists;
                 }
                 catch
@@ -163,15 +164,15 @@ namespace Burn
             string tmp = null;
             // The loop reads lines one to four and, on its last pass, line five as well, so only
             // line five is tested. ':20' means a byte count of 0x20, the 32-byte record that
-            // TurnInto writes. With fewer than five lines, ReadLine returns null and StartsWith
-            // throws.
+            // TurnInto writes. With fewer than five lines, ReadLine returns null and the check
+            // fails.
             for (int i = 0; i < 4; i++)
             {
                 tmp = sr.ReadLine();
                 if (i == 3)
                 {
                     tmp = sr.ReadLine();
-                    isRight = tmp.StartsWith(":20");
+                    isRight = tmp != null && tmp.StartsWith(":20");
                 }
             }
             sr.Close();
@@ -334,7 +335,7 @@ namespace Burn
             ExtensionName = fileInfo.Extension;
             // Cuts at the first occurrence of the extension. In 'FW_1.05.hex' the extension '.hex'
             // starts at index 7, which gives 'FW_1.05'.
-            int sublength = FileName.IndexOf(ExtensionName);
+            int sublength = ExtensionName == "" ? FileName.Length : FileName.IndexOf(ExtensionName);
             for (int i = 0; i < sublength; i++)
             {
                 tmp += FileName[i];

@@ -143,7 +143,7 @@ namespace Burn{
                     Hex += ":" + CRC[i].Byte_CountString + CRC[i].AddressString + CRC[i].Record_TypeString + CRC[i].DataString + CRC[i].ChecksumString + "\r\n";
                     if(CRC[i].AddressNum >= 0x9000 && CRC[i].AddressNum <= 0xFFFD){
                         Value = (ushort)(CRC[i].AddressNum - 0x9000);
-                        for(int j = Value; j < Value + CRC[i].Byte_CountNum; j++){
+                        for(int j = Value; j < Value + CRC[i].Byte_CountNum && j < Arr.Length; j++){
                             Arr[j] = CRC[i].DataNum[j - Value];
                         }
                     }
@@ -155,7 +155,7 @@ namespace Burn{
                     Hex += ":" + Bootloader[i].Byte_CountString + Bootloader[i].AddressString + Bootloader[i].Record_TypeString + Bootloader[i].DataString + Bootloader[i].ChecksumString + "\r\n";
                     if(Bootloader[i].AddressNum >= 0x9000 && Bootloader[i].AddressNum <= 0xFFFD){
                         Value = (ushort)(Bootloader[i].AddressNum - 0x9000);
-                        for(int j = Value; j < Value + Bootloader[i].Byte_CountNum; j++){
+                        for(int j = Value; j < Value + Bootloader[i].Byte_CountNum && j < Arr.Length; j++){
                             Arr[j] = Bootloader[i].DataNum[j - Value];
                         }
                     }
@@ -167,7 +167,7 @@ namespace Burn{
                     Hex += ":" + LCD[i].Byte_CountString + LCD[i].AddressString + LCD[i].Record_TypeString + LCD[i].DataString + LCD[i].ChecksumString + "\r\n";
                     if(LCD[i].AddressNum >= 0x9000 && LCD[i].AddressNum <= 0xFFFD){
                         Value = (ushort)(LCD[i].AddressNum - 0x9000);
-                        for(int j = Value; j < Value + LCD[i].Byte_CountNum; j++){
+                        for(int j = Value; j < Value + LCD[i].Byte_CountNum && j < Arr.Length; j++){
                             Arr[j] = LCD[i].DataNum[j - Value];
                         }
                     }
@@ -250,7 +250,7 @@ namespace Burn{
             for(int i = 0; i < LCD.Length; i++){
                 if(LCD[i].Record_TypeString == "00" && LCD[i].AddressNum >= 0x9000 && LCD[i].AddressNum <= 0xFFFD){//且Address在9000~FFFD
                     Value = (ushort)(LCD[i].AddressNum - 0x9000);//Buffer index位置
-                    for(int j = Value; j < Value + LCD[i].Byte_CountNum; j++){
+                    for(int j = Value; j < Value + LCD[i].Byte_CountNum && j < Arr.Length; j++){
                         Arr[j] = LCD[i].DataNum[j - Value];
                     }
                 }

@@ -315,7 +315,7 @@ namespace Burn
                 }
                 else if (Type[iCounter].Record_TypeString == "00" )
                 {
-                    if(IsSkip == true)
+                    if(IsSkip == true || RecordExtendNow != "")
                     {
                         for (int i = 0; i < Range.Length; i++)
                         {
@@ -323,6 +323,12 @@ namespace Burn
 
                             if (IsInRange(LineStartAddress, Range[i].Substring(0, 8), Range[i].Substring(9, 8)))
                             {
+                                //擴充段的第一行不在範圍內時，在第一筆範圍內的資料前補上擴充記錄
+                                if (IsSkip == false)
+                                {
+                                    Hex = Hex + ":02000004" + RecordExtendNow + Convert.ToString(CheckTool.Checksum("02000004" + RecordExtendNow), 16).PadLeft(2, '0').ToUpper() + "\r\n";
+                                    IsSkip = true;
+                                }
                                 Hex = Hex + ":" + Type[iCounter].Byte_CountString
                                                 + Type[iCounter].AddressString 
                                                 + Type[iCounter].Record_TypeString

@@ -270,9 +270,10 @@ namespace Burn
                                 AddrArea = AddrAreaGroup[i];
                                 for (int j = 0; j < Range.Length; j++) // Filter process
                                 {
-                                    // Whether a segment is kept depends on the first row after its
-                                    // type-04 row. The code reads Type[h + 1], so a type-04 row
-                                    // must never be the last row.
+                                    // The type-04 row goes out with the first row after it when
+                                    // that row is in range, else before the segment's first row in
+                                    // range. The code reads Type[h + 1], so a type-04 row must
+                                    // never be the last row.
                                     if (IsInRange(AddrArea + Type[h + 1].AddressString, Range[j].Substring(0, 8), Range[j].Substring(9, 8)))
                                     {
                                         CanAdd = true;
@@ -302,7 +303,7 @@ namespace Burn
                 {
                     if (Type[h].Record_TypeString == "00")
                     {
-                        if (CanAdd)
+                        if (CanAdd || AddrArea != "")
                         {
                             for (int i = 0; i < Range.Length; i++) // Filter process
                             {
@@ -310,6 +311,12 @@ namespace Burn
                                 // outside every range are dropped even inside an accepted segment.
                                 if (IsInRange(AddrArea + Type[h].AddressString, Range[i].Substring(0, 8), Range[i].Substring(9, 8)))
                                 {
+                                    // 地址段第一行不在範圍內時，在第一筆範圍內的資料前補上偏移地址
+                                    if (!CanAdd)
+                                    {
+                                        Hex += ":02000004" + AddrArea + Convert.ToString(CheckTool.Checksum("02000004" + AddrArea), 16).PadLeft(2, '0').ToUpper() + "\r\n";
+                                        CanAdd = true;
+                                    }
                                     // 輸出字串
                                     Hex += ":" + Type[h].Byte_CountString + Type[h].AddressString + Type[h].Record_TypeString + Type[h].DataString + Type[h].ChecksumString + "\r\n";
                                     break;

@@ -460,10 +460,10 @@ namespace Burn
             {
                 case "0000":
                     Addr = 0x2000;
-                    // MaxPoint is at least 0x2001 whenever this runs, so the subtraction cannot
-                    // wrap. Blocks stop below MaxPoint - 0x10. With MaxPoint 0xA800 the last block
-                    // is 0xA7E0, leaving 0xA7F0 to AddCRC32.
-                    AllByte = MaxPoint - 0x00010;
+                    // Blocks run up to the one that holds the word before MaxPoint, but stop
+                    // below 0xA7F0: with MaxPoint 0xA800 the last block is 0xA7E0, leaving 0xA7F0
+                    // to AddCRC32.
+                    AllByte = Math.Min(MaxPoint, 0xA7F0);
                     break;
                 default:
                     break;

@@ -473,10 +473,9 @@ namespace Burn
                 case "0000":
                     {
                         uint Start = 0xC00;
-                        // The last full 16-word block before MaxPoint is not emitted here. Block
-                        // 0xABF0 is always written by AddCRC32. If MaxPoint is under 16, the uint
-                        // subtraction wraps around and the loop runs past the end of Mem.
-                        uint End = MaxPoint - 16;
+                        // Blocks run up to the one that holds the word before MaxPoint. Block
+                        // 0xABF0 is always written by AddCRC32, so this stops below it.
+                        uint End = Math.Min(MaxPoint, 0xABF0);
 
                         string tmp = "";
                         byte checksum = 0;

@@ -138,9 +138,14 @@ namespace Burn
         //Hex文件添加校验和
         private void HexAddCrc()
         {
+            string Page = "";
             for (int i = 0; i < Main.Length; i++)
             {
-                if (Main[i].AddressString == "5FFE")
+                if (Main[i].Record_TypeString == "04")
+                {
+                    Page = Main[i].DataString;
+                }
+                if (Page == "003F" && Main[i].AddressString == "5FFE")
                 {
                     int Count = 0;
                     byte checksum = 0;
@@ -214,12 +219,9 @@ namespace Burn
                             }
                             checksum = CheckTool.Checksum(TmpString);
                             Ecy += ":" + TmpString + Convert.ToString(checksum, 16).PadLeft(2, '0') + "\r\n";
-                            // This records that page 003F has already been announced, so AddCRC32
-                            // adds its own 003F page record only when none was written.
-                            if (Page == "003F")
-                            {
-                                IsIn003F = true;
-                            }
+                            // This records whether the last page record announced 003F, so AddCRC32
+                            // adds its own 003F page record only when it did not.
+                            IsIn003F = Page == "003F";
                         }
                     }
                     // This skips the data record already handled above, so it is neither encoded
@@ -320,7 +322,7 @@ namespace Burn
                         // 003E0000 to 003E7FFF are uploaded but not checksummed.
                         if (IsInRange(TmpString, "003E8000", "003F5FFD"))
                         {
-                            for (int j = 0; j < Main[i + 1].DataNum.Length; j++)
+                            for (int j = 0; j < Main[i + 1].DataNum.Length && Convert.ToUInt32(TmpString, 16) * 2 - Position + j < Buffer.Length; j++)
                             {
                                 // Word address * 2 gives the byte offset. The last word, 003F5FFD,
                                 // maps to 0x7EBFFA - 0x7D0000 = 114682, and its two bytes end at
@@ -338,7 +340,7 @@ namespace Burn
                         TmpString = Page + Main[i].AddressString;
                         if (IsInRange(TmpString, "003E8000", "003F5FFD"))
                         {
-                            for (int j = 0; j < Main[i].DataNum.Length; j++)
+                            for (int j = 0; j < Main[i].DataNum.Length && Convert.ToUInt32(TmpString, 16) * 2 - Position + j < Buffer.Length; j++)
                             {
                                 Buffer[(Convert.ToUInt32(TmpString, 16) * 2 - Position) + j] = Main[i].DataNum[j];
                             }

@@ -231,12 +231,9 @@ namespace Burn
                             }
                             TempChecksum = CheckTool.Checksum(TempString);                  //计算校验和
                             Ecy += ":" + TempString + Convert.ToString(TempChecksum, 16).PadLeft(2, '0') + "\r\n";
-                            // This tracks whether page 003F was already selected, so AddCRC32
+                            // This tracks whether the last page record selected 003F, so AddCRC32
                             // knows whether to emit a page record first.
-                            if (TempMem_Page=="003F")
-                            {
-                                IsIn003F = true;
-                            }
+                            IsIn003F = TempMem_Page == "003F";
                         }
                         else if (IsInRange(TempMem_Page + Main[i + 1].AddressString, "003F7FF6", "003F7FF8"))   //输入口令CSM Password
                         {
@@ -250,10 +247,7 @@ namespace Burn
                             }
                             TempChecksum = CheckTool.Checksum(TempString);                  //计算校验和
                             Ecy += ":" + TempString + Convert.ToString(TempChecksum, 16).PadLeft(2, '0') + "\r\n";
-                            if (TempMem_Page == "003F")
-                            {
-                                IsIn003F = true;
-                            }
+                            IsIn003F = TempMem_Page == "003F";
                         }
                     }
                     // This skips the data record already handled together with the page record.
@@ -362,7 +356,7 @@ namespace Burn
                         TempString = MemPage + Main[i + 1].AddressString;
                         if (IsInRange(TempString,"003E8000","003F3FFD")==true)
                         {
-                          for(int k = 0; k < Main[i+1].DataNum.Length; k++)
+                          for(int k = 0; k < Main[i+1].DataNum.Length && Convert.ToUInt32(TempString, 16) * 2 - StartAddress + k < CommMem.Length; k++)
                           {
                               // Byte k of the record lands at (address*2 - 0x7D0000) + k. For
                               // example, word 3E8001 maps to bytes 2 and 3.
@@ -379,7 +373,7 @@ namespace Burn
                         TempString = MemPage + Main[i].AddressString;
                         if (IsInRange(TempString, "003E8000", "003F3FFD") == true)
                         {
-                            for (int k = 0; k < Main[i].DataNum.Length; k++)
+                            for (int k = 0; k < Main[i].DataNum.Length && Convert.ToUInt32(TempString, 16) * 2 - StartAddress + k < CommMem.Length; k++)
                             {
                                 CommMem[Convert.ToUInt32(TempString, 16) * 2 - StartAddress + k] = Main[i].DataNum[k];
                             }

@@ -62,6 +62,10 @@ namespace Burn.Tests
             string[] Hex = Make(Form, "STM8S105C6T6", "A001", CRC, Bootloader, Main, true);
             Assert.Equal(new[] { Record("02FFFE000000"), Record("10800000" + Bytes(0x80, 16)), Record("10900000" + Bytes(0, 16)),
                 Record("10901000" + Bytes(16, 16)), Record("02FFFE00" + Sum), End }, Hex);
+            // A record that starts below FFFE and runs past FFFD.
+            string Top = Write("STM8Top.hex", Record("10FFF000" + Bytes(0x40, 16)), End);
+            Assert.Equal(Record("1080FFF0" + Encoded(Bytes(0x40, 16))), Make(Form, "STM8S105C6T6", "A001", CRC, Bootloader, Top, false)[2]);
+            Assert.Contains(Record("10FFF000" + Bytes(0x40, 16)), Make(Form, "STM8S105C6T6", "A001", CRC, Bootloader, Top, true));
         }
 
         [Fact]
@@ -73,7 +77,8 @@ namespace Burn.Tests
             string Main = Write("P33F.hex", Record("10180000" + Bytes(0, 16)), Record("10181000" + Bytes(16, 16)), Record("10182000" + Bytes(32, 16)), End);
             string[] Ecy = Make(Form, "PIC33F64GS606", "04C11DB7", CRC, Bootloader, Main, false);
             string Sum = Ecy[1].Substring(3);
-            Assert.Equal(new[] { "~P33F", "~0x" + Sum, Record("20800C00" + Encoded(Bytes(0, 32))), CRCBlock("ABF0", Sum), ":008100007F" }, Ecy);
+            Assert.Equal(new[] { "~P33F", "~0x" + Sum, Record("20800C00" + Encoded(Bytes(0, 32))),
+                Record("20800C10" + Encoded(Bytes(32, 16) + string.Concat(Enumerable.Repeat("FFFFFF00", 4)))), CRCBlock("ABF0", Sum), ":008100007F" }, Ecy);
             string[] Hex = Make(Form, "PIC33F64GS606", "04C11DB7", CRC, Bootloader, Main, true);
             Assert.Equal(new[] { Record("020000040000"), Record("10000000" + Bytes(0x40, 16)), Record("020000040000"), Record("10100000" + Bytes(0x50, 16)),
                 Record("10180000" + Bytes(0, 16)), Record("10181000" + Bytes(16, 16)), Record("10182000" + Bytes(32, 16)),
@@ -89,7 +94,8 @@ namespace Burn.Tests
                 Record("10401000" + Bytes(16, 16)), Record("10402000" + Bytes(32, 16)), End);
             string[] Ecy = Make(Form, "PIC33EP64MC204", "04C11DB7", "", "", Main, false);
             string Sum = Ecy[1].Substring(3);
-            Assert.Equal(new[] { "~P33E", "~0x" + Sum, Record("20802000" + Encoded(Bytes(0, 32))), CRCBlock("A7F0", Sum), ":008100007F" }, Ecy);
+            Assert.Equal(new[] { "~P33E", "~0x" + Sum, Record("20802000" + Encoded(Bytes(0, 32))),
+                Record("20802010" + Encoded(Bytes(32, 16) + string.Concat(Enumerable.Repeat("FFFFFF00", 4)))), CRCBlock("A7F0", Sum), ":008100007F" }, Ecy);
             string[] Hex = Make(Form, "PIC33EP64MC204", "04C11DB7", "", "", Main, true);
             Assert.Equal(new[] { Record("020000040000"), Record("08000000" + Bytes(0xA0, 8)), Record("10400000" + Bytes(0, 16)),
                 Record("10401000" + Bytes(16, 16)), Record("10402000" + Bytes(32, 16)), Record("020000040000"), Record("020000040001"),
@@ -111,6 +117,10 @@ namespace Burn.Tests
             Assert.Equal(new[] { Record("020000040000"), Record("020000041FC0"), Record("10000000" + Bytes(0x40, 16)),
                 Record("020000040000"), Record("020000041FC0"), Record("10050000" + Bytes(0x50, 16)),
                 Record("020000041D00"), Record("10200000" + Bytes(0, 16)), Record("10201000" + Bytes(16, 16)), End }, Hex);
+            // The segment's first record lies below the Main range, the next one inside it.
+            string Low = Write("P32Low.hex", Record("020000041D00"), Record("10000000" + Bytes(0x60, 16)), Record("10200000" + Bytes(0, 16)), End);
+            Assert.Equal(new[] { Record("020000041D00"), Record("10200000" + Bytes(0, 16)), End },
+                Make(Form, "PIC32MX575F256H", "04C11DB7", CRC, Bootloader, Low, true).Skip(6));
         }
 
         [Fact]
@@ -126,6 +136,10 @@ namespace Burn.Tests
                 Record("028400009D03"), Record("0480FFFC" + Encoded(Reversed(Sum))), ":008100007F" }, Ecy);
             string[] Hex = Make(Form, "PIC32MX575F256H_USB", "04C11DB7", CRC, Bootloader, Main, true);
             Assert.Contains(Record("10701000" + Bytes(16, 16)), Hex);
+            // The segment's first record lies below the Main range, the next one inside it.
+            string Low = Write("P32ULow.hex", Record("020000041D00"), Record("10000000" + Bytes(0x60, 16)), Record("10700000" + Bytes(0, 16)), End);
+            string[] LowHex = Make(Form, "PIC32MX575F256H_USB", "04C11DB7", CRC, Bootloader, Low, true);
+            Assert.Equal(Record("020000041D00"), LowHex[System.Array.IndexOf(LowHex, Record("10700000" + Bytes(0, 16))) - 1]);
             Assert.Equal(new[] { Record("020000040000"), Record("020000041D03"), Record("04FFFC00" + Reversed(Sum)), End }, Hex.Skip(Hex.Length - 4));
         }
 
@@ -147,6 +161,11 @@ namespace Burn.Tests
             string[] Hex = Make(Form, "TMS320F28035", "04C11DB7", "", "", Main, true);
             Assert.Equal(new[] { Record("02000004003E"), Record("10800000" + Bytes(0, 16)), Record("10800800" + Bytes(16, 16)),
                 Record("02000004003F"), Record("045FFE00" + Sum.Substring(4, 4) + Sum.Substring(0, 4)), End, "" }, Hex);
+            // Data at 5FFE of page 003E, and a record that runs past 003F5FFD.
+            string Edges = Write("T35Edges.hex", Record("02000004003E"), Record("045FFE0011223344"), Record("02000004003F"),
+                Record("085FFC00" + Bytes(0x40, 8)), Record("045FFE0000000000"), End);
+            Assert.Contains(Record("08805FFC" + Encoded(Bytes(0x40, 8))), Make(Form, "TMS320F28035", "04C11DB7", "", "", Edges, false));
+            Assert.Contains(Record("045FFE0011223344"), Make(Form, "TMS320F28035", "04C11DB7", "", "", Edges, true));
         }
 
         [Fact]
@@ -158,6 +177,14 @@ namespace Burn.Tests
             string Sum = Ecy[1].Substring(3);
             Assert.Equal(new[] { "~T08", "~0x" + Sum, Record("02840000003E"), Record("10808000" + Encoded(Bytes(0, 16))),
                 Record("10808008" + Encoded(Bytes(16, 16))), Record("02840000003F"),
+                Record("04803FFE" + Encoded(Sum.Substring(4, 4) + Sum.Substring(0, 4))), ":008100007F" }, Ecy);
+            // Page 003F first, with a record that runs past 3F3FFD, then back to page 003E.
+            string Back = Write("T08Back.hex", Record("02000004003F"), Record("083FFC00" + Bytes(0x40, 8)), Record("02000004003E"),
+                Record("10800000" + Bytes(0, 16)), End);
+            Ecy = Make(Form, "TMS320F2808", "04C11DB7", "", "", Back, false);
+            Sum = Ecy[1].Substring(3);
+            Assert.Equal(new[] { "~T08Back", "~0x" + Sum, Record("02840000003F"), Record("08803FFC" + Encoded(Bytes(0x40, 8))),
+                Record("02840000003E"), Record("10808000" + Encoded(Bytes(0, 16))), Record("02840000003F"),
                 Record("04803FFE" + Encoded(Sum.Substring(4, 4) + Sum.Substring(0, 4))), ":008100007F" }, Ecy);
         }
 
