@@ -314,6 +314,8 @@ namespace Burn
 			ProgressValue=0;
 			Step=0;
 			Avg=0;
+			ATSMsg="";
+			ATSFail=false;
 			
 			if(!DataTransformerByte(InData))
 			{

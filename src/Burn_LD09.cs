@@ -125,8 +125,8 @@ namespace Burn
 						BaudRateIndex++;
 						if (BaudRateIndex == BaudRate.Length)
 						{
-							// The index is left at 4. Bootloader never reads it, but Init must run
-							// before another run.
+							// The index is left at 4. Bootloader never reads it; Init and the retry
+							// set it back to 0.
 							Action ="Bootloader";	
 							Kernel.ReSetBaudRate("9600");
 						}
@@ -162,8 +162,9 @@ namespace Burn
 			else
 			{
 				System.Threading.Thread.Sleep(1400);
-				// The retry starts again from LPM.
+				// The retry starts again from LPM, at the first speed.
 				Action ="Pass_LPM";
+				BaudRateIndex=0;
 				System.Array.Clear(SendByte, 0, SendByte.Length);
 				Interval = 0;
 				StayTime_EraseFlash=0;

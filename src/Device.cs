@@ -1,7 +1,7 @@
 namespace Burn
 {
     /// <summary>
-    /// Transport base class. Len is the exact byte count that ReceiveByte waits for. WaitTime and
+    /// Transport base class. Len is the byte count that ReceiveByte waits for. WaitTime and
     /// IntervalTime are in milliseconds.
     /// </summary>
     public abstract class Device

@@ -117,9 +117,9 @@ namespace Burn
 
                 while (!Stop && (System.DateTime.Now - Start).TotalMilliseconds <= WaitTime)
                 {
-                    // Requires exactly Len bytes. If more than Len arrive before a poll, this
-                    // never matches and the call times out, returning 0.
-                    if (SerialPort.BytesToRead == Len)
+                    // Takes the first Len bytes once at least Len are waiting; any more stay
+                    // until the next send discards them.
+                    if (SerialPort.BytesToRead >= Len)
                     {
                         Array.Resize(ref InData, Len);
                         Array.Clear(InData, 0 ,InData.Length);

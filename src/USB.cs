@@ -85,6 +85,8 @@ namespace Burn
             {                
                 FileIOApiDeclarations.CloseHandle(Syn_DeviceHandle);
                 FileIOApiDeclarations.CloseHandle(Asyn_DeviceHandle);
+                Syn_DeviceHandle = 0;
+                Asyn_DeviceHandle = 0;
                 ConState = false;
                 IsReceiveByte = false;
                 return true;
@@ -211,7 +213,8 @@ namespace Burn
                 Array.Resize(ref InData, 0);
                 Array.Clear(InFeatureReportBuffer, 0, InFeatureReportBuffer.Length);
                 // The first byte of a feature report is the report ID; it has to be set before
-                // each HidD_GetFeature call.
+                // each HidD_GetFeature call. The Upsilon reply overwrites it, so that branch sets
+                // it again before each read.
                 InFeatureReportBuffer[0] = ID;
                 BeginTime = DateTime.Now;
                 // Polls until Stop is set or WaitTime milliseconds pass, sleeping IntervalTime
@@ -224,6 +227,7 @@ namespace Burn
                     }
                     if (USBType == "Upsilon")
                     {
+                        InFeatureReportBuffer[0] = ID;
                         status = HidApiDeclarations.HidD_GetFeature(Syn_DeviceHandle, ref InFeatureReportBuffer[0], Convert.ToInt16(Capabilities.FeatureReportByteLength));
                     }
 
@@ -315,8 +319,8 @@ namespace Burn
                             }
                             else if (InFeatureReportBuffer[5] == 0x41)
                             {
-                                Array.Resize(ref InData, 261);
-                                Array.Copy(InFeatureReportBuffer, 1, InData, 0, 261);
+                                Array.Resize(ref InData, InFeatureReportBuffer.Length - 1);
+                                Array.Copy(InFeatureReportBuffer, 1, InData, 0, InFeatureReportBuffer.Length - 1);
                                 break;
                             }
                             else if (InFeatureReportBuffer[0] == 0x23)
@@ -372,6 +376,14 @@ namespace Burn
                 // WaitTime; Buffer is only examined after the event signals.
                 FileIOApiDeclarations.ReadFile(Asyn_DeviceHandle, ref Buffer[0], MaxLen + 1, ref length, ref Overlapped);
                 int ans = FileIOApiDeclarations.WaitForSingleObject(DeviceEventObject, WaitTime);
+                if (ans != FileIOApiDeclarations.WAIT_OBJECT_0)
+                {
+                    // A read that is still pending is cancelled, and waited for (up to WaitTime)
+                    // until it ends, so it does not write into Buffer or Overlapped later.
+                    FileIOApiDeclarations.CancelIo(Asyn_DeviceHandle);
+                    FileIOApiDeclarations.WaitForSingleObject(DeviceEventObject, WaitTime);
+                }
+                FileIOApiDeclarations.CloseHandle(DeviceEventObject);
                 if (ans == FileIOApiDeclarations.WAIT_OBJECT_0)
                 {
                     // Only the short status replies and 0x3A data frames are recognised on this
@@ -466,6 +478,7 @@ namespace Burn
                 Marshal.FreeHGlobal(DetailDataBuffer);
                 Index = Index + 1;
             }
+            DeviceManagementApiDeclarations.SetupDiDestroyDeviceInfoList(DeviceInfoSet);
             HidApiDeclarations.HIDD_ATTRIBUTES Attributes = new HidApiDeclarations.HIDD_ATTRIBUTES();
             FileIOApiDeclarations.SECURITY_ATTRIBUTES Security;            
             Index = 0;
@@ -538,6 +551,9 @@ namespace Burn
                         }
                     }
                 }
+                // A device that is not taken has both its handles closed before the next one.
+                if (!MyDeviceDetected)
+                    DisConnect();
                 Index = Index + 1;
             }
             while (!(MyDeviceDetected | DevicePath[Index] == null));

@@ -34,6 +34,24 @@ namespace Burn.Tests
             Assert.False(File.Exists(Flash.Flashed));
         }
 
+        /// <summary>
+        /// "Le" is answered with four bytes; a read of three takes the first three.
+        /// </summary>
+        [Fact]
+        public void ReadTakesItsBytesWhenMoreHaveArrived()
+        {
+            RS232 Port232 = new RS232(Port + ",9600");
+            Assert.True(Port232.Connect());
+            Port232.SetLen = 3;
+            Port232.SetWaitTime = 500;
+            Port232.SetIntervalTime = 50;
+            byte[] Reply = new byte[0];
+            Port232.SendByte(new byte[] { 0x4C, 0x65, 0x0D });
+            Assert.Equal(3, Port232.ReceiveByte(ref Reply));
+            Port232.DisConnect();
+            Assert.Equal(new byte[] { 0x21, 0x4C, 0x65 }, Reply);
+        }
+
         [Fact]
         public void GetVersionReadsTheFirmwareVersionThatPreventWarningCompares()
         {
