@@ -41,12 +41,12 @@ namespace Burn
                     if(Kernel.GetErrorCount != 3)
                     {
                         ReceByte = Kernel.GetReceByte;
-                        byte[] ByteAT = new byte[] { 0x21, 0x4c, 0x65, 0x0d };
-                        if (ByteAT.Length == ReceByte.Length)
+                        byte[] TargetByte = new byte[] { 0x21, 0x4c, 0x65, 0x0d };
+                        if (TargetByte.Length == ReceByte.Length)
                         {
-                            for (int i = 0; i < ByteAT.Length; i++)
+                            for (int i = 0; i < TargetByte.Length; i++)
                             {
-                                if (ByteAT[i] != ReceByte[i])
+                                if (TargetByte[i] != ReceByte[i])
                                 {
                                     Fail = true;
                                     Stop = true;
@@ -74,40 +74,38 @@ namespace Burn
 
         public override void NextAction_EnterBootloader()
         {
+            switch (Action)
             {
-                switch (Action)
-                {
-                    case "Bootloader":
-                        if (Kernel.GetConnectType == "RS232")
+                case "Bootloader":
+                    if (Kernel.GetConnectType == "RS232")
+                    {
+                        if (InBootloader == false)
                         {
-                            if (InBootloader == false)
-                            {
-                                BaudRateIndex++;
-                                // All 4 rates tried without a match: the code still moves on to
-                                // the version read at 9600.
-                                if (BaudRateIndex == BaudRate.Length)
-                                {
-                                    Action = "Bootloader version";
-                                    Kernel.ReSetBaudRate("9600");
-                                    Thread.Sleep(15000);
-                                    EnterBootloader = false;
-                                }
-                            }
-                            else
+                            BaudRateIndex++;
+                            // All 4 rates tried without a match: the code still moves on to
+                            // the version read at 9600.
+                            if (BaudRateIndex == BaudRate.Length)
                             {
                                 Action = "Bootloader version";
                                 Kernel.ReSetBaudRate("9600");
-                                // Skips the rates not tried. Example: a match at index 1 adds 3 -
-                                // 1 = 2 to Step.
-                                Step = Step + BaudRate.GetUpperBound(0) - BaudRateIndex;
-                                // A fixed 15 s wait follows either path before the version read.
                                 Thread.Sleep(15000);
                                 EnterBootloader = false;
                             }
                         }
+                        else
+                        {
+                            Action = "Bootloader version";
+                            Kernel.ReSetBaudRate("9600");
+                            // Skips the rates not tried. Example: a match at index 1 adds 3 -
+                            // 1 = 2 to Step.
+                            Step = Step + BaudRate.GetUpperBound(0) - BaudRateIndex;
+                            // A fixed 15 s wait follows either path before the version read.
+                            Thread.Sleep(15000);
+                            EnterBootloader = false;
+                        }
+                    }
 
-                        break;
-                }
+                    break;
             }
         }
 

@@ -14,7 +14,7 @@ namespace Burn
 
 		public override void EnterBootloaderThread()
 		{
-			byte[] RecivceData01=null, RecivceData02=null;
+			byte[] TargetByte=null, ReceByte=null;
 
 			switch (Action)
 			{
@@ -42,14 +42,14 @@ namespace Burn
 					// received bytes.
 					if (Kernel.GetErrorCount != 3)
 					{
-						RecivceData02 = Kernel.GetReceByte;
-						RecivceData01 = new byte[] { 0x21, 0x4C, 0x65, 0x0D }; //!Le
+						ReceByte = Kernel.GetReceByte;
+						TargetByte = new byte[] { 0x21, 0x4C, 0x65, 0x0D }; //!Le
 
-						if (RecivceData01.Length == RecivceData02.Length)
+						if (TargetByte.Length == ReceByte.Length)
 						{
-							for (int i = 0; i < RecivceData01.Length; i++)
+							for (int i = 0; i < TargetByte.Length; i++)
 							{
-								if (RecivceData01[i] != RecivceData02[i])
+								if (TargetByte[i] != ReceByte[i])
 								{
 									Fail = true;
 									Stop = true;

@@ -67,12 +67,12 @@ namespace Burn
                     if (Kernel.GetErrorCount != 3)
                     {
                         ReceByte = Kernel.GetReceByte;
-                        byte[] ByteAT = new byte[] { 0x21, 0x4c, 0x65, 0x0d };
-                        if (ByteAT.Length == ReceByte.Length)
+                        byte[] TargetByte = new byte[] { 0x21, 0x4c, 0x65, 0x0d };
+                        if (TargetByte.Length == ReceByte.Length)
                         {
-                            for (int i = 0; i < ByteAT.Length; i++)
+                            for (int i = 0; i < TargetByte.Length; i++)
                             {
-                                if (ByteAT[i] != ReceByte[i])
+                                if (TargetByte[i] != ReceByte[i])
                                 {
                                     Fail = true;
                                     Stop = true;

@@ -74,12 +74,12 @@ namespace Burn
                         ReceByte = Kernel.GetReceByte;
                         // The reply must match these four bytes in order; the first mismatch sets
                         // Fail and Stop and ends the loop.
-                        byte[] ByteAT = new byte[] { 0x21, 0x4c, 0x65, 0x0d };
-                        if (ByteAT.Length == ReceByte.Length)
+                        byte[] TargetByte = new byte[] { 0x21, 0x4c, 0x65, 0x0d };
+                        if (TargetByte.Length == ReceByte.Length)
                         {
-                            for (int i = 0; i < ByteAT.Length; i++)
+                            for (int i = 0; i < TargetByte.Length; i++)
                             {
-                                if (ByteAT[i] != ReceByte[i])
+                                if (TargetByte[i] != ReceByte[i])
                                 {
                                     Fail = true;
                                     Stop = true;
