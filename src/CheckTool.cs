@@ -26,8 +26,8 @@ namespace Burn
             string FindRS232 = "";
             string FindUSB = "";
 
-            int SetI = 2000;
-            int SetTime = 100;
+            int WaitTime = 2000;
+            int Interval = 100;
 
             Kernel.RetryTime = 1;
 
@@ -86,7 +86,7 @@ namespace Burn
                             Console.WriteLine("BaudRate : " + CheckBaud);
                             Kernel.Set(COMPort + "," + CheckBaud);
 
-                            if (Kernel.SendI(SetI, SetTime))
+                            if (Kernel.SendI(WaitTime, Interval))
                             {
                                 FindRS232 = COMPort + "," + CheckBaud;
                                 byte[] Data = new byte[8];
@@ -106,7 +106,7 @@ namespace Burn
                         {
                             Console.WriteLine(CheckDevicePath);
                             Kernel.Set(CheckDevicePath);
-                            if (Kernel.SendI(SetI, SetTime))
+                            if (Kernel.SendI(WaitTime, Interval))
                             {
                                 FindUSB = CheckDevicePath;
                                 byte[] Data = new byte[8];
@@ -128,7 +128,7 @@ namespace Burn
                             {
                                 Kernel.Set(COMPort + "," + CheckBaud);
                                 Kernel.SetSendByte = new byte[8] { 0xFF, 0x03, 0xE0, 0x90, 0x00, 0x10, 0x66, 0x35 };
-                                Kernel.Start(37, SetI, SetTime, 0, 1, false, false);
+                                Kernel.Start(37, WaitTime, Interval, 0, 1, false, false);
                                 if (Kernel.GetReceByte.Length > 0)
                                 {
                                     if (Kernel.GetReceByte[1] == 0x03)
@@ -165,7 +165,7 @@ namespace Burn
                             {
                                 Kernel.Set(CheckDevicePath);
                                 Kernel.SetSendByte = new byte[8] { 0xFF, 0x03, 0xE0, 0x90, 0x00, 0x10, 0x66, 0x35 };
-                                Kernel.Start(37, SetI, SetTime, 0, 1, false, false);
+                                Kernel.Start(37, WaitTime, Interval, 0, 1, false, false);
                                 if (Kernel.GetReceByte.Length > 0)
                                 {
                                     if (Kernel.GetReceByte[1] == 0x03)
@@ -203,7 +203,7 @@ namespace Burn
                         Kernel.Set(((Kernel.GetConnectType == "RS232") ? FindRS232 : FindUSB));
 
                         Kernel.SetSendByte = new byte[8] { 0xFF, 0x03, 0xE3, 0x20, 0x00, 0x10, 0x67, 0x96 };
-                        Kernel.Start(37, SetI, SetTime, 0, 1, false, false);
+                        Kernel.Start(37, WaitTime, Interval, 0, 1, false, false);
                         if (Kernel.GetReceByte.Length > 0)
                         {
                             if (Kernel.GetReceByte[1] == 0x03)
@@ -228,7 +228,7 @@ namespace Burn
                         Kernel.Set(((Kernel.GetConnectType == "RS232") ? FindRS232 : FindUSB));
 
                         Kernel.SetSendByte = new byte[8] { 0xFF, 0x03, 0xE0, 0x80, 0x00, 0x10, 0x67, 0xF0 };
-                        Kernel.Start(37, SetI, SetTime, 0, 1, false, false);
+                        Kernel.Start(37, WaitTime, Interval, 0, 1, false, false);
                         if (Kernel.GetReceByte.Length > 0)
                         {
                             if (Kernel.GetReceByte[1] == 0x03)
@@ -263,7 +263,7 @@ namespace Burn
                         {
                             Kernel.Set(COMPort + "," + CheckBaud);
                             Kernel.SetSendByte = new byte[8] { 0xFF, 0x03, 0xE4, 0x16, 0x00, 0x0A, 0x07, 0x27 };
-                            Kernel.Start(25, SetI, SetTime, 0, 1, false, false);
+                            Kernel.Start(25, WaitTime, Interval, 0, 1, false, false);
 
                             if (Kernel.GetReceByte.Length > 0)
                             {
@@ -297,7 +297,7 @@ namespace Burn
                         {
                             Kernel.Set(CheckDevicePath);
                             Kernel.SetSendByte = new byte[8] { 0xFF, 0x03, 0xE4, 0x16, 0x00, 0x0A, 0x07, 0x27 };
-                            Kernel.Start(25, SetI, SetTime, 0, 1, false, false);
+                            Kernel.Start(25, WaitTime, Interval, 0, 1, false, false);
 
                             if (Kernel.GetReceByte.Length > 0)
                             {
@@ -338,7 +338,7 @@ namespace Burn
                         {
                             Kernel.Set(COMPort + "," + CheckBaud);
                             Kernel.SetSendByte = new byte[8] { 0xFF, 0x03, 0xD0, 0x88, 0x00, 0x08, 0xE9, 0x38 };
-                            Kernel.Start(21, SetI, SetTime, 0, 1, false, false);
+                            Kernel.Start(21, WaitTime, Interval, 0, 1, false, false);
                             if (Kernel.GetReceByte.Length > 0)
                             {
                                 if (Kernel.GetReceByte[1] == 0x03)
@@ -372,7 +372,7 @@ namespace Burn
                         {
                             Kernel.Set(CheckDevicePath);
                             Kernel.SetSendByte = new byte[8] { 0xFF, 0x03, 0xD0, 0x88, 0x00, 0x08, 0xE9, 0x38 };
-                            Kernel.Start(21, SetI, SetTime, 0, 1, false, false);
+                            Kernel.Start(21, WaitTime, Interval, 0, 1, false, false);
                             if (Kernel.GetReceByte.Length > 0)
                             {
                                 if (Kernel.GetReceByte[1] == 0x03)

@@ -26,7 +26,7 @@ namespace Burn   //Kernel:主程式與副程式的溝通橋梁，亦為各類連
         /// succeeds, or ErrorCount reaches RetryTime. Device must be set beforehand through
         /// SetDevice and Set.
         /// </summary>
-        public static void Start(int ReceiveLen, int WaitTime, int Interval, int StayTime, int ReceiveCount, bool IsCheck, bool IsBootloaderVesion) //主程式與副程式溝通橋梁
+        public static void Start(int ReceiveLen, int WaitTime, int Interval, int StayTime, int ReceiveCount, bool IsCheck, bool IsBootloaderVersion) //主程式與副程式溝通橋梁
         {
 
             Init();                                              //初始化參數
@@ -34,7 +34,7 @@ namespace Burn   //Kernel:主程式與副程式的溝通橋梁，亦為各類連
             Device.SetWaitTime = WaitTime;                       //初始化接收等待時間       
             Device.SetIntervalTime = Interval;                   //初始化收送間隔時間
 
-            KernelThread(ReceiveLen, ReceiveCount, IsCheck, IsBootloaderVesion);                 //執行發送命令
+            KernelThread(ReceiveLen, ReceiveCount, IsCheck, IsBootloaderVersion);                 //執行發送命令
             while (Stop_Flag == false)
             {
                 if (Action == "Send")
@@ -61,12 +61,12 @@ namespace Burn   //Kernel:主程式與副程式的溝通橋梁，亦為各類連
                 }
                 if (Stop_Flag == false)
                 {
-                    KernelThread(ReceiveLen, ReceiveCount, IsCheck, IsBootloaderVesion);       //執行發送
+                    KernelThread(ReceiveLen, ReceiveCount, IsCheck, IsBootloaderVersion);       //執行發送
                 }
             }
             return;
         }
-        private static void KernelThread(int ReceiveLen, int ReceiveCount, bool IsCheck, bool IsBootloaderVesion)
+        private static void KernelThread(int ReceiveLen, int ReceiveCount, bool IsCheck, bool IsBootloaderVersion)
         {
             int ReceCount = 0;
             int RetVal = 0;
@@ -93,7 +93,7 @@ namespace Burn   //Kernel:主程式與副程式的溝通橋梁，亦為各類連
                         if (RetVal == 0) {
                             // For the bootloader version query over RS232, a 5-byte read is tried
                             // once more before the try counts as an error.
-                            if (IsBootloaderVesion == true && Device.GetConnectType == "RS232") {
+                            if (IsBootloaderVersion == true && Device.GetConnectType == "RS232") {
                                 Device.SetLen = 5;
                                 RetVal = Device.ReceiveByte(ref ReceByte);
                                 if (RetVal == 0) {
@@ -169,7 +169,7 @@ namespace Burn   //Kernel:主程式與副程式的溝通橋梁，亦為各類連
         /// </summary>
         public static bool SendI(int WaitTime, int Interval) {
             Init();
-            Device.SetLen = (39);                          //初始化接收長度
+            Device.SetLen = 39;                          //初始化接收長度
             Device.SetWaitTime = WaitTime;                       //初始化接收等待時間       
             Device.SetIntervalTime = Interval;   
             Device.SendByte(new byte[] {73,13});
