@@ -62,8 +62,8 @@ namespace Burn
                 {
                     // Both feature buffers take the size from the capabilities that GetUSBDevice
                     // read for the matched device, so they have to be allocated after it succeeds.
-                    OutFeatureReportBuffer = new byte[Convert.ToInt16(Capabilities.FeatureReportByteLength)];
-                    InFeatureReportBuffer = new byte[Convert.ToInt16(Capabilities.FeatureReportByteLength)];
+                    OutFeatureReportBuffer = new byte[Capabilities.FeatureReportByteLength];
+                    InFeatureReportBuffer = new byte[Capabilities.FeatureReportByteLength];
                     ConState = true;                    
                     return ConState;
                 }
@@ -121,7 +121,7 @@ namespace Burn
                     // Plain frame: ID then payload; the payload can be at most
                     // FeatureReportByteLength − 1 bytes.
                     Array.Copy(InData, 0, OutFeatureReportBuffer, 1, InData.Length);              
-                    HidApiDeclarations.HidD_SetFeature(Syn_DeviceHandle, ref OutFeatureReportBuffer[0], Convert.ToInt16(Capabilities.FeatureReportByteLength));
+                    HidApiDeclarations.HidD_SetFeature(Syn_DeviceHandle, ref OutFeatureReportBuffer[0], Capabilities.FeatureReportByteLength);
                 }
                 if (USBType == "Upsilon")
                 {
@@ -131,7 +131,7 @@ namespace Burn
                     // bytes or the copy throws.
                     OutFeatureReportBuffer[2] = (byte)InData.Length;
                     Array.Copy(InData, 0, OutFeatureReportBuffer, 3, InData.Length);
-                    HidApiDeclarations.HidD_SetFeature(Syn_DeviceHandle, ref OutFeatureReportBuffer[0], Convert.ToInt16(Capabilities.FeatureReportByteLength));
+                    HidApiDeclarations.HidD_SetFeature(Syn_DeviceHandle, ref OutFeatureReportBuffer[0], Capabilities.FeatureReportByteLength);
                 }
 
             }
@@ -223,12 +223,12 @@ namespace Burn
                 {
                     if (USBType == "")
                     {
-                        status = HidApiDeclarations.HidD_GetFeature(Syn_DeviceHandle, ref InFeatureReportBuffer[0], Convert.ToInt16(Capabilities.FeatureReportByteLength));
+                        status = HidApiDeclarations.HidD_GetFeature(Syn_DeviceHandle, ref InFeatureReportBuffer[0], Capabilities.FeatureReportByteLength);
                     }
                     if (USBType == "Upsilon")
                     {
                         InFeatureReportBuffer[0] = ID;
-                        status = HidApiDeclarations.HidD_GetFeature(Syn_DeviceHandle, ref InFeatureReportBuffer[0], Convert.ToInt16(Capabilities.FeatureReportByteLength));
+                        status = HidApiDeclarations.HidD_GetFeature(Syn_DeviceHandle, ref InFeatureReportBuffer[0], Capabilities.FeatureReportByteLength);
                     }
 
                     if (status == true)
@@ -498,12 +498,12 @@ namespace Burn
                     Status = HidApiDeclarations.HidD_GetAttributes(Syn_DeviceHandle, ref Attributes);
                     if (Status != 0)
                     {
-                        Boolean TD = false;
+                        Boolean TargetDevice = false;
                         // Besides the configured vendor and product, a few fixed vendor/product
                         // pairs are also accepted.
                         if ((Attributes.VendorID == VendorID) & (Attributes.ProductID == ProductID))
                         {
-                            TD = true;
+                            TargetDevice = true;
                         }
                         else if ((Attributes.VendorID ==0x1CB0)&(Attributes.ProductID == 0x0035))
                         {
@@ -513,18 +513,18 @@ namespace Burn
                             string path = sp[2];
                             if (path.Split(new char[] { '#' })[0] == "col01")
                             {
-                                TD = true;
+                                TargetDevice = true;
                             }
                         }
                         else if ((Attributes.VendorID == 0x05DD) & (Attributes.ProductID == 0xa011))
                         {
-                            TD = true;
+                            TargetDevice = true;
                         }
                         else if ((Attributes.VendorID == 0x04D8) & (Attributes.ProductID == 0x005C))
                         {
-                            TD = true;
+                            TargetDevice = true;
                         }
-                        if (TD)
+                        if (TargetDevice)
                         {
                             IntPtr lpData = IntPtr.Zero;
                             HidApiDeclarations.HidD_GetPreparsedData(Syn_DeviceHandle, ref lpData);
@@ -537,7 +537,6 @@ namespace Burn
                                 // device.
                                 if (Capabilities.FeatureReportByteLength == 47)
                                 {
-                                    String DevicePathName = DevicePath[Index];
                                     MyDeviceDetected = true;
 
                                 }
@@ -545,7 +544,6 @@ namespace Burn
                             }
                             else
                             {
-                                String DevicePathName = DevicePath[Index];
                                 MyDeviceDetected = true;
                             }
                         }
