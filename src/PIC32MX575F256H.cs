@@ -207,15 +207,15 @@ namespace Burn
         private void GetVersion(string Path)
         {
             Version = "";
-            string temp = FileTool.GetFileName(Path);
-            string temp1 = FileTool.GetFileExtension(Path);
-            int index = temp.IndexOf(temp1);
+            string FileName = FileTool.GetFileName(Path);
+            string Extension = FileTool.GetFileExtension(Path);
+            int index = FileName.IndexOf(Extension);
 
             if (index != -1)
             {
                 for (int i = 0; i < index; i++)
                 {
-                    Version = Version + temp[i];
+                    Version = Version + FileName[i];
                 }
             }
         }
@@ -678,37 +678,37 @@ namespace Burn
         {
             //把CRC並到ECY
             int index = 0;
-            uint temp = 0;
-            uint[] Service = new uint[63487];
+            uint CRC32 = 0;
+            uint[] CRCData = new uint[63487];
 
            
             for (int i = 0x2000; i < 65535; i += 4)
             {
-                Service[index] = (uint)(Mem[0][i] + ((uint)(Mem[0][i + 1]) << 8) + ((uint)(Mem[0][i + 2]) << 16) + ((uint)(Mem[0][i + 3]) << 24));
+                CRCData[index] = (uint)(Mem[0][i] + ((uint)(Mem[0][i + 1]) << 8) + ((uint)(Mem[0][i + 2]) << 16) + ((uint)(Mem[0][i + 3]) << 24));
                 index++;
             }
             for (int i = 0; i < 65535; i += 4)
             {
-                Service[index] = (uint)(Mem[1][i] + ((uint)(Mem[1][i + 1]) << 8) + ((uint)(Mem[1][i + 2]) << 16) + ((uint)(Mem[1][i + 3]) << 24));
+                CRCData[index] = (uint)(Mem[1][i] + ((uint)(Mem[1][i + 1]) << 8) + ((uint)(Mem[1][i + 2]) << 16) + ((uint)(Mem[1][i + 3]) << 24));
                 index++;
             }
             for (int i = 0; i < 65535; i += 4)
             {
-                Service[index] = (uint)(Mem[2][i] + ((uint)(Mem[2][i + 1]) << 8) + ((uint)(Mem[2][i + 2]) << 16) + ((uint)(Mem[2][i + 3]) << 24));
+                CRCData[index] = (uint)(Mem[2][i] + ((uint)(Mem[2][i + 1]) << 8) + ((uint)(Mem[2][i + 2]) << 16) + ((uint)(Mem[2][i + 3]) << 24));
                 index++;
             }
             for (int i = 0; i < 65531; i += 4)
             {
-                Service[index] = (uint)(Mem[3][i] + ((uint)(Mem[3][i + 1]) << 8) + ((uint)(Mem[3][i + 2]) << 16) + ((uint)(Mem[3][i + 3]) << 24));
+                CRCData[index] = (uint)(Mem[3][i] + ((uint)(Mem[3][i + 1]) << 8) + ((uint)(Mem[3][i + 2]) << 16) + ((uint)(Mem[3][i + 3]) << 24));
                 index++;
             }
 
             
-            temp = CheckTool.CalCRC32(Service,CRCPoly);
+            CRC32 = CheckTool.CalCRC32(CRCData,CRCPoly);
             string tempstring = "";
             byte tempbyte = 0;
-            this.CRCString = Convert.ToString(temp, 16).PadLeft(8, '0').ToUpper();
-            string CRCString = this.CRCString.Substring(6, 2)
+            this.CRCString = Convert.ToString(CRC32, 16).PadLeft(8, '0').ToUpper();
+            string ReversedCRC = this.CRCString.Substring(6, 2)
                                  + this.CRCString.Substring(4, 2)
                                  + this.CRCString.Substring(2, 2)
                                  + this.CRCString.Substring(0, 2);
@@ -719,9 +719,9 @@ namespace Burn
                         "\r\n";
 
             tempstring = "0480FFFC";
-            for (int i = 0; i < CRCString.Length; i += 2)
+            for (int i = 0; i < ReversedCRC.Length; i += 2)
             {
-                tempstring = tempstring + Convert.ToString(EncodeArray[Convert.ToByte(CRCString.Substring(i, 2), 16)], 16).PadLeft(2, '0');
+                tempstring = tempstring + Convert.ToString(EncodeArray[Convert.ToByte(ReversedCRC.Substring(i, 2), 16)], 16).PadLeft(2, '0');
             }
 
             tempbyte = CheckTool.Checksum(tempstring);

@@ -293,17 +293,17 @@ namespace Burn
             // 0x43FF pairs cover Mem[0x2000] to Mem[0xA7FD]. The last pair, 0xA7FE-0xA7FF, where
             // the CRC goes, is left out of its own input. Each pair becomes a little-endian 32-bit
             // value: 'AABB','CCDD' gives 0xDDCCBBAA.
-            uint[] StringData = new uint[0x43FF];
-            for (int i = 0; i < StringData.Length; i++)
+            uint[] CRCData = new uint[0x43FF];
+            for (int i = 0; i < CRCData.Length; i++)
             {
-                StringData[i] = (Convert.ToUInt32(Mem[0x2000 + (i * 0x02) + 1].Substring(2, 2), 16) << 24)
+                CRCData[i] = (Convert.ToUInt32(Mem[0x2000 + (i * 0x02) + 1].Substring(2, 2), 16) << 24)
                     + (Convert.ToUInt32(Mem[0x2000 + (i * 0x02) + 1].Substring(0, 2), 16) << 16)
                     + (Convert.ToUInt32(Mem[0x2000 + (i * 0x02)].Substring(2, 2), 16) << 8)
                     + Convert.ToUInt32(Mem[0x2000 + (i * 0x02)].Substring(0, 2), 16);
             }
             #region === 計算 CRC ===
             //計算CRC
-            Data = CheckTool.CalCRC32(StringData, CRCPoly);
+            Data = CheckTool.CalCRC32(CRCData, CRCPoly);
             #region === 將CRC值寫入 ===
             //將CRC值寫入
             CRCString = Convert.ToString(Data, 16).PadLeft(8, '0').ToUpper();   //調換次序 - 例:0x12345678 -> 0x78563412
@@ -497,17 +497,17 @@ namespace Burn
             uint Data = 0;
 
             //將4bytes組合
-            uint[] StringData = new uint[0x43FF];
-            for (int i = 0; i < StringData.Length; i++)
+            uint[] CRCData = new uint[0x43FF];
+            for (int i = 0; i < CRCData.Length; i++)
             {
-                StringData[i] = (Convert.ToUInt32(Mem[0x2000 + (i * 0x02) + 1].Substring(2, 2), 16) << 24)
+                CRCData[i] = (Convert.ToUInt32(Mem[0x2000 + (i * 0x02) + 1].Substring(2, 2), 16) << 24)
                     + (Convert.ToUInt32(Mem[0x2000 + (i * 0x02) + 1].Substring(0, 2), 16) << 16)
                     + (Convert.ToUInt32(Mem[0x2000 + (i * 0x02)].Substring(2, 2), 16) << 8)
                     + Convert.ToUInt32(Mem[0x2000 + (i * 0x02)].Substring(0, 2), 16);
             }
             #region === 計算 CRC ===
             //計算CRC
-            Data = CheckTool.CalCRC32(StringData, CRCPoly);
+            Data = CheckTool.CalCRC32(CRCData, CRCPoly);
             #region === 將CRC值寫入 ===
             //將CRC值寫入
             //調換次序 - 例:0x12345678 -> 0x78563412
@@ -522,17 +522,17 @@ namespace Burn
             string sTmpStr = "";
             byte Checksum = 0;
             // Block 0xA7F0-0xA7FF is encoded like the TurnInto blocks and appended after them.
-            int Addr2 = 0xA7F0;
+            int Addr = 0xA7F0;
             int sIndex = 0;
             //sIndex 的 for 表示在做加密
             sTmpStr = "";
             for (sIndex = 0; sIndex < 16; sIndex++)
-                sTmpStr += Convert.ToString(EncodeArray[Convert.ToInt32(Mem[Addr2 + sIndex].Substring(0, 2), 16)], 16).PadLeft(2, '0')
-                    + Convert.ToString(EncodeArray[Convert.ToInt32(Mem[Addr2 + sIndex].Substring(2, 2), 16)], 16).PadLeft(2, '0');
+                sTmpStr += Convert.ToString(EncodeArray[Convert.ToInt32(Mem[Addr + sIndex].Substring(0, 2), 16)], 16).PadLeft(2, '0')
+                    + Convert.ToString(EncodeArray[Convert.ToInt32(Mem[Addr + sIndex].Substring(2, 2), 16)], 16).PadLeft(2, '0');
             // From here CRCString holds only the low 24 bits: '12345678' becomes '00345678'. After
             // CombineHex it keeps all 8 digits.
             CRCString = "00" + CRCString.Substring(2, 6);
-            sTmpStr = "2080" + Convert.ToString(Addr2, 16).PadLeft(4, '0') + sTmpStr;
+            sTmpStr = "2080" + Convert.ToString(Addr, 16).PadLeft(4, '0') + sTmpStr;
             #endregion
             #endregion
             #endregion

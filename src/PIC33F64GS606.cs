@@ -342,7 +342,7 @@ namespace Burn
             CRCString = "00" + CRCString.Substring(2, 6); //PIC33F use the lower 24 bits
 
             //turn int32 into byte lsb
-            string CRC_2byte = CRCString.Substring(6, 2) + CRCString.Substring(4, 2) + CRCString.Substring(2, 2) + CRCString.Substring(0, 2);
+            string ReversedCRC = CRCString.Substring(6, 2) + CRCString.Substring(4, 2) + CRCString.Substring(2, 2) + CRCString.Substring(0, 2);
 
             hex_str = "020000040001";
             hex_add = CheckTool.Checksum(hex_str);
@@ -350,7 +350,7 @@ namespace Burn
 
             // Data record of 4 bytes at offset 57FC under extension 0001: the CRC in little-endian
             // byte order, for example 00345678 becomes 78563400.
-            hex_str = "0457FC00" + CRC_2byte;
+            hex_str = "0457FC00" + ReversedCRC;
             hex_add = CheckTool.Checksum(hex_str);
             Hex += ":" + hex_str + Convert.ToString(hex_add, 16).PadLeft(2, '0') + "\r\n";
             Hex = Hex.ToUpper();
@@ -387,7 +387,7 @@ namespace Burn
         {
             // Resets Mem to the erased pattern, FFFF for even words and FF00 for odd words, so
             // gaps inside the encoded range and the CRC input have set values.
-            Array.Clear(Main, 0, this.Main.Length); ;
+            Array.Clear(Main, 0, this.Main.Length);
 
             for (int i = 0; i < Mem.Length; i = i + 2)
             {

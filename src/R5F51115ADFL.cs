@@ -74,21 +74,21 @@ namespace Burn
         /// </summary>
         public bool Load_Main(string Path)
         {           
-            bool R = false;
+            bool Successful = false;
             string TMP = FileTool.ReadFile(Path);
             // Upper case lets record types and addresses be compared as strings such as "04" and
             // "DFFC".
             TMP = TMP.ToUpper();
             if (TMP.Length > 0)
             {                
-                R = Load(TMP, ref Main);
+                Successful = Load(TMP, ref Main);
             }              
             else
             {                                
-                R = false;                
+                Successful = false;                
             }
             GetVersion(Path);
-            return R;
+            return Successful;
         }         
         /// <summary>
         /// Any short line or bad hex digit throws and lands in the catch, which clears the records
@@ -102,47 +102,47 @@ namespace Burn
                 int p = 0;
                 // Only '\n' splits lines, so a CRLF file keeps '\r' at each line end. Parsing
                 // reads fixed offsets, so the trailing character is never read.
-                string[] tmp = Context.Split('\n');               
-                Array.Resize(ref Type, tmp.Length);
-                for (int i = 0; i < tmp.Length; i++)
+                string[] ReadBuff = Context.Split('\n');               
+                Array.Resize(ref Type, ReadBuff.Length);
+                for (int i = 0; i < ReadBuff.Length; i++)
                 {
                     p = 0;
                     // A blank line, such as the one after a final newline, throws here and fails
                     // the whole load.
-                    if (tmp[i].Substring(0, 1) != ":")
+                    if (ReadBuff[i].Substring(0, 1) != ":")
                     {                    
                         return false;
                     }
                     
-                    Type[i].Byte_CountString = tmp[i].Substring(1, 2);
-                    Type[i].Byte_CountNum = Convert.ToByte(tmp[i].Substring(1, 2), 16);
-                    Type[i].AddressString = tmp[i].Substring(3, 4);
-                    Type[i].AddressNum = Convert.ToUInt16(tmp[i].Substring(3, 4), 16);
-                    Type[i].Record_TypeString = tmp[i].Substring(7, 2);
-                    Type[i].Record_TypeNum = Convert.ToByte(tmp[i].Substring(7, 2), 16);
+                    Type[i].Byte_CountString = ReadBuff[i].Substring(1, 2);
+                    Type[i].Byte_CountNum = Convert.ToByte(ReadBuff[i].Substring(1, 2), 16);
+                    Type[i].AddressString = ReadBuff[i].Substring(3, 4);
+                    Type[i].AddressNum = Convert.ToUInt16(ReadBuff[i].Substring(3, 4), 16);
+                    Type[i].Record_TypeString = ReadBuff[i].Substring(7, 2);
+                    Type[i].Record_TypeNum = Convert.ToByte(ReadBuff[i].Substring(7, 2), 16);
                     
                     
                     //00
                     if (Type[i].Record_TypeString != "01")
                     {
-                        Type[i].DataString = tmp[i].Substring(9, Type[i].Byte_CountNum * 2);
+                        Type[i].DataString = ReadBuff[i].Substring(9, Type[i].Byte_CountNum * 2);
                         Type[i].DataNum = new byte[Type[i].Byte_CountNum];
                         for (int j = 0; j < Type[i].DataString.Length; j += 2)
                         {                                                                                             
                             Type[i].DataNum[p] = Convert.ToByte(Type[i].DataString.Substring(j, 2), 16);
                             p++;
                         }
-                        Type[i].ChecksumString = tmp[i].Substring(9 + Type[i].Byte_CountNum * 2, 2);
-                        Type[i].ChecksumNum = Convert.ToByte(tmp[i].Substring(9 + Type[i].Byte_CountNum * 2, 2), 16);
+                        Type[i].ChecksumString = ReadBuff[i].Substring(9 + Type[i].Byte_CountNum * 2, 2);
+                        Type[i].ChecksumNum = Convert.ToByte(ReadBuff[i].Substring(9 + Type[i].Byte_CountNum * 2, 2), 16);
                     }
                     //01
                     else
                     {
-                        Type[i].ChecksumString = tmp[i].Substring(9, 2);
-                        Type[i].ChecksumNum = Convert.ToByte(tmp[i].Substring(9, 2), 16);
+                        Type[i].ChecksumString = ReadBuff[i].Substring(9, 2);
+                        Type[i].ChecksumNum = Convert.ToByte(ReadBuff[i].Substring(9, 2), 16);
                         // Records after the first end-of-file record are dropped by shrinking the
                         // array to end at it.
-                        if (i != tmp.GetUpperBound(0))
+                        if (i != ReadBuff.GetUpperBound(0))
                         {
                             Array.Resize(ref Type, i + 1);
                             break;
@@ -164,14 +164,14 @@ namespace Burn
         private void GetVersion(string Path)
         {
             Version = "";
-            string tmp = FileTool.GetFileName(Path);
+            string FileName = FileTool.GetFileName(Path);
             string ext = FileTool.GetFileExtension(Path);
-            int p = tmp.IndexOf(ext);
-            if (p != -1)
+            int Index = FileName.IndexOf(ext);
+            if (Index != -1)
             {
-                for (int i = 0; i < p; i++)
+                for (int i = 0; i < Index; i++)
                 {
-                    Version += tmp[i];
+                    Version += FileName[i];
                 }
             }
         }
@@ -202,42 +202,42 @@ namespace Burn
         /// </summary>
         public void HexTurnIntoECY()
         {
-            string tmp = "";
-            byte tmp_2 = 0;
+            string Record = "";
+            byte Checksum = 0;
            
             FillMemory();
             if (MaxPoint[0] > 0)
             {
-                tmp = "02840000FFFE";
-                tmp_2 = CheckTool.Checksum(tmp);
-                Ecy += ":" + tmp + Convert.ToString(tmp_2, 16).PadLeft(2, '0') + "\r\n";
+                Record = "02840000FFFE";
+                Checksum = CheckTool.Checksum(Record);
+                Ecy += ":" + Record + Convert.ToString(Checksum, 16).PadLeft(2, '0') + "\r\n";
 
                 TurnInto("FFFE");
             }
             if (MaxPoint[1] > 0)
             {
-                tmp = "02840000FFFF";
-                tmp_2 = CheckTool.Checksum(tmp);
-                Ecy += ":" + tmp + Convert.ToString(tmp_2, 16).PadLeft(2, '0') + "\r\n";
+                Record = "02840000FFFF";
+                Checksum = CheckTool.Checksum(Record);
+                Ecy += ":" + Record + Convert.ToString(Checksum, 16).PadLeft(2, '0') + "\r\n";
 
                 TurnInto("FFFF");
             }          
             AddCRC32();
         }
         /// <summary>
-        /// tmp carries the current extended linear address. A type-04 record with value 0000 leaves
-        /// the previous area in place.
+        /// AddrArea carries the current extended linear address. A type-04 record with value 0000
+        /// leaves the previous area in place.
         /// </summary>
         private void FillMemory()
         {
-            string tmp = "";
+            string AddrArea = "";
             for (int i = 0; i < Main.Length; i++)
             {
                 if (Main[i].Record_TypeString == "04")
                 {
                     if (Main[i].DataString != "0000")
                     {
-                        tmp = Main[i].DataString;
+                        AddrArea = Main[i].DataString;
                     }
                 }
                 if (Main[i].Record_TypeString == "00")
@@ -245,7 +245,7 @@ namespace Burn
                     bool ROMMirrorArea = false;
                     // The record at FFFF:DFFC is kept whole because Fill skips that address, and
                     // TurnInto stops before it.
-                    if ((tmp == "FFFF") && (Main[i].AddressString == "DFFC"))
+                    if ((AddrArea == "FFFF") && (Main[i].AddressString == "DFFC"))
                     {
                         ROMMirrorArea = true;
                     }
@@ -259,23 +259,23 @@ namespace Burn
                     {
                         // Example: address FFF8 with 16 bytes gives 8 bytes in this bank and 8 at
                         // 0000 in the next.
-                        byte tmp_byte_1 = Convert.ToByte(0xFFFF - Main[i].AddressNum + 1);
-                        Fill(tmp, Main[i].AddressString, tmp_byte_1, Main[i].DataNum);
-                        byte[] Next = new byte[Main[i].Byte_CountNum - tmp_byte_1];
+                        byte Byte_Count = Convert.ToByte(0xFFFF - Main[i].AddressNum + 1);
+                        Fill(AddrArea, Main[i].AddressString, Byte_Count, Main[i].DataNum);
+                        byte[] Next = new byte[Main[i].Byte_CountNum - Byte_Count];
                         for (int j = 0; j < Next.Length; j++)
                         {
-                            Next[j] = Main[i].DataNum[tmp_byte_1 + j];
+                            Next[j] = Main[i].DataNum[Byte_Count + j];
                         }
-                        if (tmp == "FFFE")
+                        if (AddrArea == "FFFE")
                         {
-                            tmp = "FFFF";
+                            AddrArea = "FFFF";
                         }
-                        tmp_byte_1 = Convert.ToByte(Main[i].Byte_CountNum - tmp_byte_1);
-                        Fill(tmp, "0000", tmp_byte_1, Next);
+                        Byte_Count = Convert.ToByte(Main[i].Byte_CountNum - Byte_Count);
+                        Fill(AddrArea, "0000", Byte_Count, Next);
                     }
                     else
                     {
-                        Fill(tmp, Main[i].AddressString, Main[i].Byte_CountNum, Main[i].DataNum);
+                        Fill(AddrArea, Main[i].AddressString, Main[i].Byte_CountNum, Main[i].DataNum);
                     }
                 }            
             }
@@ -286,26 +286,26 @@ namespace Burn
         /// </summary>
         private void Fill(string AddrArea, string Address, byte Byte_Count, byte[] Data)
         {
-            ushort tmp = 0;
+            ushort StartAddress = 0;
             switch (AddrArea)
             {
                 case "FFFE":
-                    tmp = Convert.ToUInt16(Address, 16);
-                    for (int i = tmp; i < tmp + Byte_Count; i++)
+                    StartAddress = Convert.ToUInt16(Address, 16);
+                    for (int i = StartAddress; i < StartAddress + Byte_Count; i++)
                     {
-                        Mem[0][i] = Data[i - tmp];
+                        Mem[0][i] = Data[i - StartAddress];
                     }                        
-                    SavePoint(ref MaxPoint[0], (uint)tmp + Byte_Count);
+                    SavePoint(ref MaxPoint[0], (uint)StartAddress + Byte_Count);
                     break;
                 case "FFFF":
                     if (Address != "DFFC")
                     {
-                        tmp = Convert.ToUInt16(Address, 16);
-                        for (int i = tmp; i < tmp + Byte_Count; i++)
+                        StartAddress = Convert.ToUInt16(Address, 16);
+                        for (int i = StartAddress; i < StartAddress + Byte_Count; i++)
                         {
-                            Mem[1][i] = Data[i - tmp];
+                            Mem[1][i] = Data[i - StartAddress];
                         }                        
-                        SavePoint(ref MaxPoint[1], (uint)tmp + Byte_Count);
+                        SavePoint(ref MaxPoint[1], (uint)StartAddress + Byte_Count);
                     }
                     break;                                       
             }
@@ -330,8 +330,8 @@ namespace Burn
             uint Low = 0;
             uint High = 0;
             byte[] tmpMem = null;
-            string tmp = "";
-            byte tmp_2 = 0;
+            string Record = "";
+            byte Checksum = 0;
 
             switch (AddrArea)
             {
@@ -348,27 +348,27 @@ namespace Burn
             }
             while (Low < High)
             {
-                tmp_2 = 0;
+                Checksum = 0;
                 // The last record is shorter when the range is not a multiple of 16. Example: Low
                 // 8C00 and High 8C05 give a count of 05.
                 if (Low + 16 <= High)
                 {
-                    tmp = Convert.ToString(0x10, 16).PadLeft(2, '0') + "80" + Convert.ToString(Low, 16).PadLeft(4, '0');
+                    Record = Convert.ToString(0x10, 16).PadLeft(2, '0') + "80" + Convert.ToString(Low, 16).PadLeft(4, '0');
                     for (uint i = Low; i < Low + 16; i++)
                     {
-                        tmp += Convert.ToString(EncodeArray[tmpMem[i]], 16).PadLeft(2, '0');
+                        Record += Convert.ToString(EncodeArray[tmpMem[i]], 16).PadLeft(2, '0');
                     }
                 }
                 else
                 {
-                    tmp = Convert.ToString(High - Low, 16).PadLeft(2, '0') + "80" + Convert.ToString(Low, 16).PadLeft(4, '0');
+                    Record = Convert.ToString(High - Low, 16).PadLeft(2, '0') + "80" + Convert.ToString(Low, 16).PadLeft(4, '0');
                     for (uint i = Low; i < High; i++)
                     {                        
-                        tmp += Convert.ToString(EncodeArray[tmpMem[i]], 16).PadLeft(2, '0');
+                        Record += Convert.ToString(EncodeArray[tmpMem[i]], 16).PadLeft(2, '0');
                     }
                 }
-                tmp_2 = CheckTool.Checksum(tmp);
-                Ecy += ":" + tmp + Convert.ToString(tmp_2, 16).PadLeft(2, '0') + "\r\n";
+                Checksum = CheckTool.Checksum(Record);
+                Ecy += ":" + Record + Convert.ToString(Checksum, 16).PadLeft(2, '0') + "\r\n";
                 Low += 16;
             }
         }
@@ -379,45 +379,45 @@ namespace Burn
         private void AddCRC32()
         {
             int j = 0;
-            uint tmp_4 = 0;
+            uint CRC32 = 0;
             // Sizes: (0x10000-0x8C00)/4 = 0x1D00 words plus 0xDFFC/4 = 0x37FF words.
-            uint[] tmp_5 = new uint[(0x10000 - 0x8c00) / 4 + 0xdffc / 4];
+            uint[] CRCData = new uint[(0x10000 - 0x8c00) / 4 + 0xdffc / 4];
 
             for (int i = 0x8c00; i < 0xffff; i += 4)
             {
-                tmp_5[j] = (uint)(Mem[0][i] + (Mem[0][i + 1] << 8) + (Mem[0][i + 2] << 16) + (Mem[0][i + 3] << 24));
+                CRCData[j] = (uint)(Mem[0][i] + (Mem[0][i + 1] << 8) + (Mem[0][i + 2] << 16) + (Mem[0][i + 3] << 24));
                 j++;
             }
             for (int i = 0; i < 0xdffc; i += 4)
             {
-                tmp_5[j] = (uint)(Mem[1][i] + (Mem[1][i + 1] << 8) + (Mem[1][i + 2] << 16) + (Mem[1][i + 3] << 24));
+                CRCData[j] = (uint)(Mem[1][i] + (Mem[1][i + 1] << 8) + (Mem[1][i + 2] << 16) + (Mem[1][i + 3] << 24));
                 j++;
             }
-            tmp_4 = CheckTool.CalCRC32(tmp_5, CRCPoly);
+            CRC32 = CheckTool.CalCRC32(CRCData, CRCPoly);
 
-            string tmp_3 = "";
-            byte tmp_7 = 0;
+            string Record = "";
+            byte Checksum = 0;
 
-            CRCString = Convert.ToString(tmp_4, 16).PadLeft(8, '0').ToUpper();
+            CRCString = Convert.ToString(CRC32, 16).PadLeft(8, '0').ToUpper();
             // Byte order is reversed to little-endian. Example: CRC "12345678" gives "78563412".
-            string tmp_6 = CRCString.Substring(6, 2) + CRCString.Substring(4, 2) + CRCString.Substring(2, 2) + CRCString.Substring(0, 2);
-            tmp_3 = "02840000FFFF";
-            tmp_7 = CheckTool.Checksum(tmp_3);
-            Ecy += ":" + tmp_3 + Convert.ToString(tmp_7, 16).PadLeft(2, '0') + "\r\n";
+            string ReversedCRC = CRCString.Substring(6, 2) + CRCString.Substring(4, 2) + CRCString.Substring(2, 2) + CRCString.Substring(0, 2);
+            Record = "02840000FFFF";
+            Checksum = CheckTool.Checksum(Record);
+            Ecy += ":" + Record + Convert.ToString(Checksum, 16).PadLeft(2, '0') + "\r\n";
             // The CRC is written as an encoded 4-byte type-80 record at address DFFC under area
             // FFFF, the slot that data filling leaves out.
-            tmp_3 = "0480DFFC";
+            Record = "0480DFFC";
 
-            for (int i = 0; i < tmp_6.Length; i += 2)
+            for (int i = 0; i < ReversedCRC.Length; i += 2)
             {
-                tmp_3 += Convert.ToString(EncodeArray[Convert.ToByte(tmp_6.Substring(i, 2), 16)], 16).PadLeft(2, '0');
+                Record += Convert.ToString(EncodeArray[Convert.ToByte(ReversedCRC.Substring(i, 2), 16)], 16).PadLeft(2, '0');
             }
-            tmp_7 = CheckTool.Checksum(tmp_3);
-            Ecy += ":" + tmp_3 + Convert.ToString(tmp_7, 16).PadLeft(2, '0') + "\r\n";
+            Checksum = CheckTool.Checksum(Record);
+            Ecy += ":" + Record + Convert.ToString(Checksum, 16).PadLeft(2, '0') + "\r\n";
             // Type 81 with no data terminates the stream and has no trailing newline.
-            tmp_3 = "00810000";
-            tmp_7 = CheckTool.Checksum(tmp_3);
-            Ecy += ":" + tmp_3 + Convert.ToString(tmp_7, 16).PadLeft(2, '0');
+            Record = "00810000";
+            Checksum = CheckTool.Checksum(Record);
+            Ecy += ":" + Record + Convert.ToString(Checksum, 16).PadLeft(2, '0');
             Ecy = Ecy.ToUpper();
             // Two header lines, "~" plus the version and "~0x" plus the CRC, are placed before the
             // records.
